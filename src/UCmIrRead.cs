@@ -94,7 +94,7 @@ namespace SolneZo
             ValueText.ScrollToCaret();
         }
 
-        public void FillinText(byte[] pData, int nDataLen, cmdBuild obis)
+        public override void FillinText(byte[] pData, int nDataLen, cmdBuild obis)
         {
             string _obisstr = obis.reg.Replace("iec", "");
             int startIndex = 0;
@@ -444,7 +444,7 @@ namespace SolneZo
         }
 
         delegate void ShowInTxt(string strValue);
-        void showIntxt(string strValue)
+        public override void showIntxt(string strValue)
         {
             if (ValueText.InvokeRequired)
             {

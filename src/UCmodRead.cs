@@ -36,21 +36,21 @@ namespace SolneZo
             string str ="";
 
             listView1.Items.Clear();
-            int nRowCnt = quarezoModBus.S()._regList.Count;
+            int nRowCnt = modBus.S()._regList.Count;
             for (int i = 0; i < nRowCnt; i++)
             {
-                if ( (quarezoModBus.S()._regList[i].OptType.Contains("R")== true ) &&
-                      quarezoModBus.S()._regList[i].OptType.Contains(m_type) == true )
+                if ( (modBus.S()._regList[i].OptType.Contains("R")== true ) &&
+                      modBus.S()._regList[i].OptType.Contains(m_type) == true )
                 {
                     ListViewItem ITEM = new ListViewItem();
                     ITEM.SubItems.Clear();
-                    quarezoLanugaeClass.S().GetTranslateNameByChinese(quarezoModBus.S()._regList[i].strExplain, ref str);
+                    quarezoLanugaeClass.S().GetTranslateNameByChinese(modBus.S()._regList[i].strExplain, ref str);
 
                     ITEM.SubItems[0].Text = (listView1.Items.Count + 1).ToString();
                     ITEM.SubItems.Add(str);
 
-                    ITEM.SubItems.Add(quarezoModBus.S()._regList[i].strReg);
-                    ITEM.Tag = quarezoModBus.S()._regList[i].OrderIndex;
+                    ITEM.SubItems.Add(modBus.S()._regList[i].strReg);
+                    ITEM.Tag = modBus.S()._regList[i].OrderIndex;
                     listView1.Items.Add(ITEM);
                 }
             }
@@ -79,7 +79,7 @@ namespace SolneZo
 
             foreach (ListViewItem Item in listView1.CheckedItems)
             {
-                if (!quarezoModBus.S().GetOBISItemInfo((UInt16)Item.Tag, ref TmpItem))
+                if (!modBus.S().GetOBISItemInfo((UInt16)Item.Tag, ref TmpItem))
                 {
                     continue;
                 }
@@ -89,7 +89,7 @@ namespace SolneZo
                 //产生要发送的报文.
                 ModbusCmdType MsgCode = ModbusCmdType._read;
 
-                byte[] reqCmdBuf = quarezoModBus.S().modReadData(MsgCode, TmpItem.byteReg, TmpItem.DataLen,quarezoCumClass.S().getKey());
+                byte[] reqCmdBuf = modBus.S().modReadData(MsgCode, TmpItem.byteReg, TmpItem.DataLen,quarezoCumClass.S().getKey());
 
                 //往发送队列里插入需要发送的命令.
                 RegEvent(strCode, MsgCode, reqCmdBuf);
@@ -103,20 +103,20 @@ namespace SolneZo
             ValueText.ScrollToCaret(); //滚动到光标处
         }
 
-        public void FillinText(byte[] pData, int nDataLen, cmdBuild obis)
+        public override void FillinText(byte[] pData, int nDataLen, cmdBuild obis)
         {
             string ObisTitle= obis.reg.Replace("mod", "");
             RegItem TmpItem = new RegItem();
             string strValue = "";
             byte[] readbuf = null;
 
-            if (quarezoModBus.S().GetOBISItemInfo(ObisTitle, ref TmpItem))
+            if (modBus.S().GetOBISItemInfo(ObisTitle, ref TmpItem))
             {
                 if (((ModbusCmdType)obis.strOpt) == ModbusCmdType._read)
                 {
                     if (TmpItem.OptType.Contains("1") || TmpItem.OptType.Contains("2"))
                     {
-                        if (quarezoModBus.S().modBackData(pData, (ModbusCmdType)obis.strOpt, TmpItem.byteReg, ref readbuf) == false)
+                        if (modBus.S().modBackData(pData, (ModbusCmdType)obis.strOpt, TmpItem.byteReg, ref readbuf) == false)
                         {
                             strValue = quarezoLanugaeClass.S().GetTranslateNameByChinese("读");
                             strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese(TmpItem.strExplain);
@@ -338,7 +338,7 @@ namespace SolneZo
                     }
                     if (TmpItem.OptType.Contains("3") || TmpItem.OptType.Contains("4"))
                     {
-                        if (quarezoModBus.S().modBackData(pData, (ModbusCmdType)obis.strOpt, TmpItem.byteReg, ref readbuf) == false)
+                        if (modBus.S().modBackData(pData, (ModbusCmdType)obis.strOpt, TmpItem.byteReg, ref readbuf) == false)
                         {
                             strValue = quarezoLanugaeClass.S().GetTranslateNameByChinese("读");
                             strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese(TmpItem.strExplain);
@@ -974,7 +974,7 @@ namespace SolneZo
         }
 
         private delegate void ShowInTxt(string strValue);
-        private void showIntxt(string strValue)
+        public override void showIntxt(string strValue)
         {
             if (this.ValueText.InvokeRequired == true)
             {

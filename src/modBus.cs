@@ -157,6 +157,7 @@ namespace SolneZo
             AddRegItem("功率因素", "0158", "34R", 3, "", 1);
             AddRegItem("有功电量", "A000", "34R", 0, "", 10);
             AddRegItem("无功电量", "A01E", "34R", 0, "", 10);
+            AddRegItem("历史需量", "A030", "3R", 0, "", 60);
             AddRegItem("清电量", "FFF0", "34W", 0, "", 10);
         }
 

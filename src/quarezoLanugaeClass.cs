@@ -160,6 +160,7 @@ namespace SolneZo
 
             AddLanuageItem("总无功电量", "Total Reactive Energy");
             AddLanuageItem("无功(反向有功)电量", "Reactive(active reverse)energy");
+            AddLanuageItem("无功电量", "Reactive Energy");
             AddLanuageItem("L1无功电量", "L1 Reactive Energy");
             AddLanuageItem("L2无功电量", "L2 Reactive Energy");
             AddLanuageItem("L3无功电量", "L3 Reactive Energy");
@@ -271,8 +272,8 @@ namespace SolneZo
             SLanuageItem item = new SLanuageItem();
             item.nKeyIndex = m_ItemLanuageList.Count;
             item.Name = new string[2];
-            item.Name[(int)LANUAGESUPPORT.LANUAGE_CHINESE] = ChineseName;
-            item.Name[(int)LANUAGESUPPORT.LANUAGE_ENGLISH] = EnglishName;
+            item.Name[(int)LANUAGESUPPORT._Lanuage_Chinese] = ChineseName;
+            item.Name[(int)LANUAGESUPPORT._Lanuage_English] = EnglishName;
             m_ItemLanuageList.Add(item);
 
             return item.nKeyIndex;
@@ -304,7 +305,7 @@ namespace SolneZo
 
             for (int i = 0; i < m_ItemLanuageList.Count; i++)
             {
-                if (m_ItemLanuageList[i].Name[(int)LANUAGESUPPORT.LANUAGE_CHINESE] == strChineseName)
+                if (m_ItemLanuageList[i].Name[(int)LANUAGESUPPORT._Lanuage_Chinese] == strChineseName)
                 {
                     strOutStr = m_ItemLanuageList[i].Name[(int)_CurLanuage];
                     return true;
