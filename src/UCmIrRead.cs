@@ -266,7 +266,7 @@ namespace SolneZo
                         strValue = "09 => Total = forward - reverse";
                         break;
                     case "10":
-                        strValue = "10 => Total = forward - reverse";
+                        strValue = "10 => Total = -(forward + reverse)";
                         break;
                     default:
                         break;

@@ -268,7 +268,7 @@ namespace SolneZo
                                         strValue = "09 => Total = forward - reverse";
                                         break;
                                     case "10":
-                                        strValue = "10 => Total = forward - reverse";
+                                        strValue = "10 => Total = -(forward + reverse)";
                                         break;
                                     default:
                                         break;
@@ -397,7 +397,7 @@ namespace SolneZo
                                     strValue = quarezoTransData.S().BytestoStr_X2(readbuf, 0, readbuf.Length,true);
                                     string str = Convert.ToString(readbuf[0], 2).PadLeft(8, '0');
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("LCD显示内容") + ":";
-                                    strValue = lcdstr(str);
+                                    strValue += lcdstr(str);
 
                                     int n = readbuf[1];
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("计量模式") + ":";

@@ -220,7 +220,7 @@ namespace SolneZo
     }
     public enum WaitTime
     {
-        type3s = 30,
+        type3s = 3,
         type5s = 5,
         type10s = 10,
         type50s = 50,
