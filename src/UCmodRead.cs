@@ -426,7 +426,7 @@ namespace SolneZo
                                             break;
                                     }
 
-                                    strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("LCD轮显时间") + ": " + Convert.ToString((int)readbuf[3]) + "s\r";
+                                    strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("LCD轮显时间") + ": " + Convert.ToString(readbuf[3]) + "s\r";
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("费率") + ": ";
                                     n = readbuf[4];
                                     switch (n)

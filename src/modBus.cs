@@ -187,7 +187,7 @@ namespace SolneZo
             bool result = false;
             if(OBIS==null)
                 return result;
-                for (int i = 0; i < (int)this._obisNum; i++)
+                for (int i = 0; i < this._obisNum; i++)
             {
                 if (_meterType)
                 {
@@ -223,7 +223,7 @@ namespace SolneZo
             {
                 return result;
             }
-            item = this._regList[(int)nOrderIndex];
+            item = this._regList[nOrderIndex];
             result = true;
             return result;
         }

@@ -84,7 +84,7 @@ namespace SolneZo
 
         public bool GetOBISItemInfo(string strOBIS, ref OBISItem OBISInfo)
         {
-            for (int i = 0; i < (int)this._obisNum; i++)
+            for (int i = 0; i < this._obisNum; i++)
             {
                 if (this._obisList[i].strOBIS == strOBIS)
                 {
@@ -101,7 +101,7 @@ namespace SolneZo
             {
                 return false;
             }
-            item = this._obisList[(int)nOrderIndex];
+            item = this._obisList[nOrderIndex];
             return true;
         }
 

@@ -261,7 +261,7 @@ namespace SolneZo
                         if (Reg[0] == 0x00 && Reg[1] == 0x4e)
                         {
                             List<byte> tempList = new List<byte>();
-                            for (int i = 3; i < (int)decBytes[2] + 3; i++)
+                            for (int i = 3; i < decBytes[2] + 3; i++)
                             {
                                 tempList.Add(decBytes[i]);
                             }
@@ -274,7 +274,7 @@ namespace SolneZo
                 else if (Opt == ModbusCmdType._read && decBytes[1] == 0x03)
                 {
                     List<byte> tempList = new List<byte>();
-                    for (int i = 3; i < (int)decBytes[2] + 3; i++)
+                    for (int i = 3; i < decBytes[2] + 3; i++)
                     {
                         tempList.Add(decBytes[i]);
                     }
@@ -298,7 +298,7 @@ namespace SolneZo
             ushort wCrc = 0XFFFF;
             for (int i = index; i < len; ++i)
             {
-                wCrc ^= (ushort)tempCmd[i];
+                wCrc ^= tempCmd[i];
                 for (int j = 0; j < 8; ++j)
                 {
                     if ((wCrc & 0X0001) != 0)

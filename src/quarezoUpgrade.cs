@@ -63,17 +63,17 @@ namespace SolneZo
             }
             if (reg.Contains("0001"))
             {
-                if ((nDataLen == 2) && ((byte)pData[0] == (byte)0x0A))
+                if ((nDataLen == 2) && (pData[0] == 0x0A))
                     return true;
             }
             if (reg.Contains("0002"))
             {
-                if ((nDataLen == 2) && ((byte)pData[0] == (byte)0x06))
+                if ((nDataLen == 2) && (pData[0] == 0x06))
                     return true;
             }
             if (reg.Contains("0003"))
             {
-                if ((nDataLen == 2) && ((byte)pData[0] == (byte)0x06))
+                if ((nDataLen == 2) && (pData[0] == 0x06))
                     return true;
             }
             if (reg.Contains("03F2"))
@@ -97,10 +97,10 @@ namespace SolneZo
             }
             if (reg.Contains("01F3"))
             {
-                byte PMOD = (byte)0x01;
+                byte PMOD = 0x01;
                 ReadValue value = new ReadValue();
                 if (quarezoBus.S().ReadBackFuncation(pData, nDataLen, ref value))
-                    PMOD = (byte)value.byteReg[0];
+                    PMOD = value.byteReg[0];
                 if (PMOD / 16 == 0x0A)
                     return true; 
             }
