@@ -322,8 +322,8 @@ namespace SolneZo
             {
                 if (Opt == ModbusCmdType._write || Opt == ModbusCmdType._writeBlock)
                 {
-                    if ((Opt == ModbusCmdType._write && nResult_Str[1] == 0x06) ||
-                        (Opt == ModbusCmdType._writeBlock && nResult_Str[1] == 0x10)
+                    if ((Opt == ModbusCmdType._write && nResult_Str[1] == (byte)ModbusCmdType._write) ||
+                        (Opt == ModbusCmdType._writeBlock && nResult_Str[1] == (byte)ModbusCmdType._writeBlock)
                         )
                     {
                         if(Reg[0]==0&&Reg[1]==(byte)'N')
@@ -339,7 +339,7 @@ namespace SolneZo
                     }
                     return false;
                 }
-                else if (Opt == ModbusCmdType._read && nResult_Str[1] == 0x03)
+                else if (Opt == ModbusCmdType._read && nResult_Str[1] == (byte)ModbusCmdType._read)
                 {
                     List<byte> nDataList = new List<byte>();
                     for (int i = 3; i < nResult_Str[2] + 3; i++)

@@ -29,7 +29,7 @@ namespace SolneZo
 
         public NameValueCollection m_Settings = ConfigurationManager.AppSettings;
 
-        private const int TIMEOUT = 3000;
+        private const int TIMEOUT = (int)WaitTime.type3s * 1000;
 
         private struct CmdItem
         {

@@ -293,12 +293,12 @@ namespace SolneZo
         {
             strOutStr = "";
 
-            if (_CurLanuage == 0)
+            if (_CurLanuage == LANUAGESUPPORT._Lanuage_Chinese)
             {
                 strOutStr = strChineseName;
                 return true;
             }
-            if (_CurLanuage < 0 || (int)_CurLanuage >= 5)
+            if (_CurLanuage < 0 || _CurLanuage >= LANUAGESUPPORT._Lanuage_Unknown)
             {
                 return false;
             }

@@ -255,7 +255,7 @@ namespace SolneZo
             {
                 if (Opt == ModbusCmdType._write || Opt == ModbusCmdType._writeBlock)
                 {
-                    if ((Opt == ModbusCmdType._write && decBytes[1] == 0x06) || (Opt == ModbusCmdType._writeBlock && decBytes[1] == 0x10))
+                    if ((Opt == ModbusCmdType._write && decBytes[1] == (byte)ModbusCmdType._write) || (Opt == ModbusCmdType._writeBlock && decBytes[1] == (byte)ModbusCmdType._writeBlock))
                     {
 
                         if (Reg[0] == 0x00 && Reg[1] == 0x4e)
@@ -271,7 +271,7 @@ namespace SolneZo
                     }
                     return false;
                 }
-                else if (Opt == ModbusCmdType._read && decBytes[1] == 0x03)
+                else if (Opt == ModbusCmdType._read && decBytes[1] == (byte)ModbusCmdType._read)
                 {
                     List<byte> tempList = new List<byte>();
                     for (int i = 3; i < decBytes[2] + 3; i++)
