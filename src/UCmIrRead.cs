@@ -1,9 +1,6 @@
 using System;
 using System.Text;
 using System.Windows.Forms;
-using System.Data;
-using System.IO.Ports;
-using SolneZo;
 
 
 namespace SolneZo
@@ -48,7 +45,7 @@ namespace SolneZo
                 {
                     ListViewItem item = new ListViewItem();
                     item.SubItems.Clear();
-                    quarezoLanugaeClass.S().GetTranslateNameByChinese(quarezo1107.S()._obisList[i].strExplain, ref str); ;
+                    quarezoLanugaeClass.S().GetTranslateNameByChinese(quarezo1107.S()._obisList[i].strExplain, ref str);
                     item.SubItems[0].Text = (listView1.Items.Count + 1).ToString();
                     item.SubItems.Add(str);
                     item.SubItems.Add(quarezo1107.S()._obisList[i].strOBIS);
@@ -97,13 +94,12 @@ namespace SolneZo
         public override void FillinText(byte[] pData, int nDataLen, cmdBuild obis)
         {
             string _obisstr = obis.reg.Replace("iec", "");
-            int startIndex = 0;
             OBISItem findobis = new OBISItem();
             string ValueStr = "";
             if (quarezo1107.S().GetOBISItemInfo(_obisstr, ref findobis) && (string)obis.strOpt == "R")
             {
-                string Read = Encoding.ASCII.GetString(pData, startIndex, nDataLen - startIndex);
-                string[] SplitStr = Encoding.ASCII.GetString(pData, startIndex + 1, nDataLen - startIndex - 1).Split('(');
+                string Read = Encoding.ASCII.GetString(pData, 0, nDataLen);
+                string[] SplitStr = Encoding.ASCII.GetString(pData, 1, nDataLen - 1).Split('(');
                 if (SplitStr[0] == _obisstr)
                 {
                     ValueStr = Read.Split('(')[1];

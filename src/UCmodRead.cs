@@ -234,19 +234,16 @@ namespace SolneZo
                             }
                             else if (TmpItem.strReg == "0002")
                             {
-                                strValue = "";
                                 int n = readbuf[0] * 256 + readbuf[1];
                                 strValue = n.ToString("000");
                             }
                             else if (TmpItem.strReg == "0003")
                             {
-                                strValue = "";
                                 int n = readbuf[0] * 256 + readbuf[1];
                                 strValue = n.ToString("000");
                             }
                             else if (TmpItem.strReg == "000B")
                             {
-                                strValue = "";
                                 int n = readbuf[0] * 256 + readbuf[1];
                                 strValue = n.ToString("00");
 
@@ -282,7 +279,6 @@ namespace SolneZo
                             }
                             else if (TmpItem.strReg == "000D")
                             {
-                                strValue = "";
                                 int n = readbuf[0] * 256 + readbuf[1];
                                 strValue = n.ToString("X2");
                             }
@@ -350,7 +346,6 @@ namespace SolneZo
                         switch (TmpItem.strReg)
                         {
                             case "0110":
-                                strValue = "";
                                 {
                                     int n = readbuf[0] * 256 + readbuf[1];
                                     strValue = n.ToString("000");
@@ -491,19 +486,15 @@ namespace SolneZo
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("总") + ":" + nvalue.ToString(strFormat) + " kWh\r";
 
                                     nvalue = Convert.ToInt32(temp.Substring(8, 8), 16) * 1.0 / Math.Pow(10, 2);
-                                    strFormat = String.Format("F{0}", 2);
                                     strValue += "T1:" + nvalue.ToString(strFormat) + " kWh\r";
 
                                     nvalue = Convert.ToInt32(temp.Substring(16, 8), 16) * 1.0 / Math.Pow(10, 2);
-                                    strFormat = String.Format("F{0}", 2);
                                     strValue += "T2:" + nvalue.ToString(strFormat) + " kWh\r";
 
                                     nvalue = Convert.ToInt32(temp.Substring(24, 8), 16) * 1.0 / Math.Pow(10, 2);
-                                    strFormat = String.Format("F{0}", 2);
                                     strValue += "T3:" + nvalue.ToString(strFormat) + " kWh\r";
 
                                     nvalue = Convert.ToInt32(temp.Substring(32, 8), 16) * 1.0 / Math.Pow(10, 2);
-                                    strFormat = String.Format("F{0}", 2);
                                     strValue += "T4:" + nvalue.ToString(strFormat) + " kWh";
                                 }
                                 break;
@@ -518,19 +509,15 @@ namespace SolneZo
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("总") + ":" + nvalue.ToString(strFormat) + " kvarh\r";
 
                                     nvalue = Convert.ToInt32(temp.Substring(8, 8), 16) * 1.0 / Math.Pow(10, 2);
-                                    strFormat = String.Format("F{0}", 2);
                                     strValue += "T1:" + nvalue.ToString(strFormat) + " kvarh\r";
 
                                     nvalue = Convert.ToInt32(temp.Substring(16, 8), 16) * 1.0 / Math.Pow(10, 2);
-                                    strFormat = String.Format("F{0}", 2);
                                     strValue += "T2:" + nvalue.ToString(strFormat) + " kvarh\r";
 
                                     nvalue = Convert.ToInt32(temp.Substring(24, 8), 16) * 1.0 / Math.Pow(10, 2);
-                                    strFormat = String.Format("F{0}", 2);
                                     strValue += "T3:" + nvalue.ToString(strFormat) + " kvarh\r";
 
                                     nvalue = Convert.ToInt32(temp.Substring(32, 8), 16) * 1.0 / Math.Pow(10, 2);
-                                    strFormat = String.Format("F{0}", 2);
                                     strValue += "T4:" + nvalue.ToString(strFormat) + " kvarh";
                                 }
                                 break;
@@ -559,7 +546,6 @@ namespace SolneZo
 
                                     str = temp.Substring(20, 8);
                                     nvalue = Convert.ToInt32(str, 16) * 1.0 / Math.Pow(10, 3);
-                                    strFormat = String.Format("F{0}", 3);
 
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("上二月需量") + ":\r" + nvalue.ToString(strFormat) + " kW ";
                                     str = temp.Substring(28, 12);
@@ -576,7 +562,6 @@ namespace SolneZo
 
                                     str = temp.Substring(40, 8);
                                     nvalue = Convert.ToInt32(str, 16) * 1.0 / Math.Pow(10, 3);
-                                    strFormat = String.Format("F{0}", 3);
 
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("上三月需量") + ":\r" + nvalue.ToString(strFormat) + " kW ";
                                     str = temp.Substring(48, 12);
@@ -593,7 +578,6 @@ namespace SolneZo
 
                                     str = temp.Substring(60, 8);
                                     nvalue = Convert.ToInt32(str, 16) * 1.0 / Math.Pow(10, 3);
-                                    strFormat = String.Format("F{0}", 3);
 
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("上四月需量") + ":\r" + nvalue.ToString(strFormat) + " kW ";
                                     str = temp.Substring(68, 12);
@@ -610,7 +594,6 @@ namespace SolneZo
 
                                     str = temp.Substring(80, 8);
                                     nvalue = Convert.ToInt32(str, 16) * 1.0 / Math.Pow(10, 3);
-                                    strFormat = String.Format("F{0}", 3);
 
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("上五月需量") + ":\r" + nvalue.ToString(strFormat) + " kW ";
                                     str = temp.Substring(88, 12);
@@ -627,7 +610,6 @@ namespace SolneZo
 
                                     str = temp.Substring(100, 8);
                                     nvalue = Convert.ToInt32(str, 16) * 1.0 / Math.Pow(10, 3);
-                                    strFormat = String.Format("F{0}", 3);
 
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("上六月需量") + ":\r" + nvalue.ToString(strFormat) + " kW ";
                                     str = temp.Substring(108, 12);
@@ -644,7 +626,6 @@ namespace SolneZo
 
                                     str = temp.Substring(120, 8);
                                     nvalue = Convert.ToInt32(str, 16) * 1.0 / Math.Pow(10, 3);
-                                    strFormat = String.Format("F{0}", 3);
 
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("上七月需量") + ":\r" + nvalue.ToString(strFormat) + " kW ";
                                     str = temp.Substring(128, 12);
@@ -661,7 +642,6 @@ namespace SolneZo
 
                                     str = temp.Substring(140, 8);
                                     nvalue = Convert.ToInt32(str, 16) * 1.0 / Math.Pow(10, 3);
-                                    strFormat = String.Format("F{0}", 3);
 
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("上八月需量") + ":\r" + nvalue.ToString(strFormat) + " kW ";
                                     str = temp.Substring(148, 12);
@@ -678,7 +658,6 @@ namespace SolneZo
 
                                     str = temp.Substring(160, 8);
                                     nvalue = Convert.ToInt32(str, 16) * 1.0 / Math.Pow(10, 3);
-                                    strFormat = String.Format("F{0}", 3);
 
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("上九月需量") + ":\r" + nvalue.ToString(strFormat) + " kW ";
                                     str = temp.Substring(168, 12);
@@ -695,7 +674,6 @@ namespace SolneZo
 
                                     str = temp.Substring(180, 8);
                                     nvalue = Convert.ToInt32(str, 16) * 1.0 / Math.Pow(10, 3);
-                                    strFormat = String.Format("F{0}", 3);
 
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("上十月需量") + ":\r" + nvalue.ToString(strFormat) + " kW ";
                                     str = temp.Substring(188, 12);
@@ -712,7 +690,6 @@ namespace SolneZo
 
                                     str = temp.Substring(200, 8);
                                     nvalue = Convert.ToInt32(str, 16) * 1.0 / Math.Pow(10, 3);
-                                    strFormat = String.Format("F{0}", 3);
 
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("上十一月需量") + ":\r" + nvalue.ToString(strFormat) + " kW ";
                                     str = temp.Substring(208, 12);
@@ -729,7 +706,6 @@ namespace SolneZo
 
                                     str = temp.Substring(220, 8);
                                     nvalue = Convert.ToInt32(str, 16) * 1.0 / Math.Pow(10, 3);
-                                    strFormat = String.Format("F{0}", 3);
 
                                     strValue += quarezoLanugaeClass.S().GetTranslateNameByChinese("上十二月需量") + ":\r" + nvalue.ToString(strFormat) + " kW ";
                                     str = temp.Substring(228, 12);
@@ -748,7 +724,6 @@ namespace SolneZo
                             case "0130":
                             case "0131":
                             case "0158":
-                                strValue = "";
                                 {
                                     int n = readbuf[0] * 256 + readbuf[1];
                                     strValue = n.ToString();
@@ -758,7 +733,6 @@ namespace SolneZo
                             case "0148":
                             case "0140":
                             case "0139":
-                                strValue = "";
                                 {
                                     int n = readbuf[0] * 256 * 256 * 256 +
                                                readbuf[1] * 256 * 256 +
