@@ -368,11 +368,11 @@ namespace SolneZo
             int intercnt = 0;
             for (int i = 0; i < 30; i++)
             {
-                string _tempstr = str1.Substring(i * 4, 4);
-                if (_tempstr != "0000")
+                string str = str1.Substring(i * 4, 4);
+                if (str != "0000")
                 {
-                    _tempstr = _tempstr.Insert(2, "-");
-                    tempstr += _tempstr + "; ";
+                    str = str.Insert(2, "-");
+                    tempstr += str + "; ";
                     intercnt++;
                     if (intercnt == 5)
                     {
@@ -394,17 +394,17 @@ namespace SolneZo
             string tempstr = "";
             for (int i = 0; i < 8; i++)
             {
-                string _tempstr = str1.Substring(i * 6, 6);
-                if (_tempstr == "000000")
+                string str = str1.Substring(i * 6, 6);
+                if (str == "000000")
                 {
                     break;
                 }
                 else
                 {
-                    _tempstr = _tempstr.Insert(4, " ");
-                    _tempstr = _tempstr.Insert(2, "-");
+                    str = str.Insert(4, " ");
+                    str = str.Insert(2, "-");
                 }
-                tempstr += _tempstr + "; ";
+                tempstr += str + "; ";
             }
 
             if (tempstr == "")
@@ -419,17 +419,17 @@ namespace SolneZo
             string tempstr = "";
             for (int i = 0; i < 8; i++)
             {
-                string _tempstr = str1.Substring(i * 6, 6);
-                if (_tempstr == "000000")
+                string str = str1.Substring(i * 6, 6);
+                if (str == "000000")
                 {
                     break;
                 }
                 else
                 {
-                    _tempstr = _tempstr.Insert(4, " T");
-                    _tempstr = _tempstr.Insert(2, ":");
+                    str = str.Insert(4, " T");
+                    str = str.Insert(2, ":");
                 }
-                tempstr += _tempstr + "; ";
+                tempstr += str + "; ";
             }
 
             if (tempstr == "")

@@ -952,8 +952,8 @@ namespace SolneZo
         {
             if (this.ValueText.InvokeRequired == true)
             {
-                ShowInTxt showdelagete = new ShowInTxt(showIntxt);
-                this.Invoke(showdelagete, new object[] { strValue });
+                ShowInTxt showdelegate = new ShowInTxt(showIntxt);
+                this.Invoke(showdelegate, new object[] { strValue });
             }
             else
             {

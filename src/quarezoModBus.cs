@@ -21,7 +21,7 @@ namespace SolneZo
         public bool testMode = true;
         private ushort _obisNum = 0;
 
-        public bool _meterType = true; //ture is single phase, false is ththree phase
+        public bool _meterType = true; //true is single phase, false is three phase
         public List<RegItem> _regList = new List<RegItem>();
 
         private quarezoModBus()
