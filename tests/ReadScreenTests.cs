@@ -14,7 +14,7 @@ using Xunit;
 
 namespace SolneZo.Tests
 {
-    // The jobs of shared/JOBS.md, from the main window down, against the meter stand-in in stubs/.
+    // Each read screen at work, from the main window down, against the meter stand-in in stubs/.
     public class ReadScreenTests : IDisposable
     {
         private static readonly int port1 = StartMeter(Map("meter1.txt"));
