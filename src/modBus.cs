@@ -159,20 +159,20 @@ namespace SolneZo
             AddRegItem("清电量", "FFF0", "34W", 0, "", 10);
         }
 
-        private void AddRegItem(string szOBISName, string strOBIS, string OptType, byte ScaleNum, string UnitName,byte DataFormat=255)
+        private void AddRegItem(string strExplain, string strReg, string OptType, byte ScaleNum, string UnitName,byte DataLen=255)
         {
-            if (szOBISName.Length > 50)
+            if (strExplain.Length > 50)
             {
                 return;
             }
             RegItem item = new RegItem();
-            item.strExplain = szOBISName;
+            item.strExplain = strExplain;
             item.OptType = OptType;
-            item.DataLen = DataFormat;
-            item.strReg = strOBIS;
+            item.DataLen = DataLen;
+            item.strReg = strReg;
             item.byteReg = new byte[2];
-            item.byteReg[0] = Convert.ToByte(strOBIS.Substring(0, 2), 16);
-            item.byteReg[1] = Convert.ToByte(strOBIS.Substring(2, 2), 16);
+            item.byteReg[0] = Convert.ToByte(strReg.Substring(0, 2), 16);
+            item.byteReg[1] = Convert.ToByte(strReg.Substring(2, 2), 16);
             item.ScaleNum = ScaleNum;
             item.UnitName = UnitName;
             item.OrderIndex = this._obisNum;

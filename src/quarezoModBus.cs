@@ -89,18 +89,18 @@ namespace SolneZo
             AddRegItem("清电量", "FFF0", "34W", 0, "", 10);
 
         }
-        private void AddRegItem(string szOBISName, string strOBIS, string OptType, byte ScaleNum, string UnitName,byte DataFormat = 0xff)
+        private void AddRegItem(string strExplain, string strReg, string OptType, byte ScaleNum, string UnitName,byte DataLen = 0xff)
         {
-            if (szOBISName.Length > 50) { return; }
+            if (strExplain.Length > 50) { return; }
 
             RegItem obisItem = new RegItem();
-            obisItem.strExplain = szOBISName;
+            obisItem.strExplain = strExplain;
             obisItem.OptType = OptType;
-            obisItem.DataLen = DataFormat;
-            obisItem.strReg = strOBIS;
+            obisItem.DataLen = DataLen;
+            obisItem.strReg = strReg;
             obisItem.byteReg = new byte[2];
-            obisItem.byteReg[0] = Convert.ToByte(strOBIS.Substring(0, 2), 16);
-            obisItem.byteReg[1] = Convert.ToByte(strOBIS.Substring(2, 2), 16);
+            obisItem.byteReg[0] = Convert.ToByte(strReg.Substring(0, 2), 16);
+            obisItem.byteReg[1] = Convert.ToByte(strReg.Substring(2, 2), 16);
             obisItem.ScaleNum = ScaleNum;
             obisItem.UnitName = UnitName;
             obisItem.OrderIndex = _obisNum++;
